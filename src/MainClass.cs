@@ -128,7 +128,7 @@ namespace DalteVia
 
 
             //si acaban las metas, no hay mas que hacer
-            if (utils.UpdateCreature(agent.Oss, fullState))
+            if (fullState != null && utils.UpdateCreature(agent.Oss, fullState))
             {
                 Console.Out.WriteLine("GOALS COMPLETED !!!");
                 Console.Out.WriteLine("--------------------------");

@@ -24,7 +24,7 @@ namespace WorldServerAgent
 
     /// <summary>
     /// The creature's mind: on a thread of its own it senses, chooses one action and has it
-    /// carried out, cycle after cycle, until it is aborted.
+    /// carried out, cycle after cycle, until it is aborted or gets no state to sense.
     /// </summary>
     public class ClarionAgent
     {
@@ -70,7 +70,7 @@ namespace WorldServerAgent
             while (true)
             {
                 IList<Thing> state = OnNewVisualSensorialInformation();
-                if (aborted)
+                if (aborted || state == null)
                     return;
                 OnNewExternalActionSelected(ChooseAction(state.Skip(1).ToList()));
                 Thread.Sleep(10);
