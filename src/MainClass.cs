@@ -26,7 +26,7 @@ namespace DalteVia
 
         double prad = 0;
 
-        string aux = "";
+        string lastSackedName = "";
         /// <summary>
         /// En el constructor de la clase se crea el agente y el evento para adquirir la información
         /// sensorial.
@@ -189,13 +189,13 @@ namespace DalteVia
                         // name that differs from the last one stored. A repeated SackIt for the
                         // same item therefore adds it once.
                         if (name.Length > 0
-                            && !name.Equals(aux))
+                            && !name.Equals(lastSackedName))
                         {
                             // The name is trimmed before storing because goal matching compares
                             // trimmed colour strings.
                             agent.SackItItem.Name = agent.SackItItem.Name.Trim();
                             agent.Oss.knapsack.Add(agent.SackItItem);
-                            aux = name;
+                            lastSackedName = name;
                         }
 
                         break;
@@ -302,21 +302,21 @@ namespace DalteVia
             int contGoals = 0;
             if (!string.IsNullOrWhiteSpace(leaflet))
             {
-                string[] leftlequitmatrix = leaflet.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < leftlequitmatrix.Length; i++)
+                string[] leafletTokens = leaflet.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < leafletTokens.Length; i++)
                 {
                     // Only the six jewel colour names start a goal. The counts and any other
                     // tokens are skipped.
-                    if (leftlequitmatrix[i].Equals("Red") || leftlequitmatrix[i].Equals("Blue") ||
-                        leftlequitmatrix[i].Equals("Green") || leftlequitmatrix[i].Equals("Magenta") ||
-                        leftlequitmatrix[i].Equals("White") || leftlequitmatrix[i].Equals("Yellow"))
+                    if (leafletTokens[i].Equals("Red") || leafletTokens[i].Equals("Blue") ||
+                        leafletTokens[i].Equals("Green") || leafletTokens[i].Equals("Magenta") ||
+                        leafletTokens[i].Equals("White") || leafletTokens[i].Equals("Yellow"))
                     {
                         var goal = new Goal();
-                        goal.Color = leftlequitmatrix[i];
+                        goal.Color = leafletTokens[i];
                         // A leaflet lists each colour followed by its requested count, so the next
                         // token is parsed as the count. For example, "Red 2 Blue 1" yields two
                         // goals.
-                        goal.NumRequest = Convert.ToInt32(leftlequitmatrix[i + 1]);
+                        goal.NumRequest = Convert.ToInt32(leafletTokens[i + 1]);
                         GoalsList.Add(goal);
                     }
                 }
