@@ -239,10 +239,9 @@ namespace DalteVia
                     world.NewBrick(4, 790, 0, 800, 600);
                     world.NewBrick(4, 0, 590, 800, 600);
                     Random rnd;
-                    DateTime time = DateTime.Now;
                     // The seed comes from the current millisecond, so there are at most 1000
                     // distinct layouts.
-                    rnd = new Random(time.Millisecond);
+                    rnd = new Random(DateTime.Now.Millisecond);
                     int x = 0;
                     int y = 0;
                     // The outer index is passed as the jewel type, giving 6 types with 5 jewels
